@@ -93,7 +93,7 @@ namespace Telreria {
 
             Api.JetInit(ref this.instance);
             Api.JetBeginSession(this.instance, out this.sesId, null, null);
-            Api.JetAttachDatabase(this.sesId, database, AttachDatabaseGrbit.ReadOnly);
+            Api.JetAttachDatabase(this.sesId, database, AttachDatabaseGrbit.None);
             try {
                 Console.WriteLine("Open as Exclusive!");
                 Api.JetOpenDatabase(this.sesId, this.database, null, out this.dbId, OpenDatabaseGrbit.None);
@@ -210,14 +210,14 @@ namespace Telreria {
         }
 
         private string Truncate(string value, int maxLength) {
-            if (value.Length > maxLength) {
+            if (maxLength > 0 && value.Length > maxLength) {
                 return value.Substring(0, maxLength);
             }
             return value;
         }
 
         private byte[] Truncate(byte[] value, int maxLength) {
-            if (value.Length > maxLength) {
+            if (maxLength > 0 && value.Length > maxLength) {
                 byte[] n = new byte[maxLength];
                 Array.Copy(value, n, maxLength);
                 return n;

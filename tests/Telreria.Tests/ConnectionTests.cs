@@ -71,5 +71,51 @@ namespace Telreria.Tests
             Assert.Throws<EsentObjectNotFoundException>(() => conn.LoadData("Missing"));
             conn.Disconnect();
         }
+
+        [Fact]
+        public void Update_Commit_WritesTheRowWholeToTheFile()
+        {
+            var path = WriteTable();
+            var conn = new Connection(path);
+            var dt = conn.LoadData("T");
+            dt.Rows[0]["Text"] = "changed";
+            conn.BeginTransaction();
+            conn.Update(dt.Rows[0], dt.Rows[0]);
+            conn.CommitTransaction();
+            conn.Disconnect();
+
+            var row = Load(path).Select("Id = 1").Single();
+            Assert.Equal("changed", row["Text"]);
+            foreach (var c in Columns.Where(c => c.Name != "Text"))
+                Assert.Equal(c.Value, row[c.Name]);
+        }
+
+        [Fact]
+        public void Update_Rollback_LeavesTheRows()
+        {
+            var path = WriteTable();
+            var conn = new Connection(path);
+            var dt = conn.LoadData("T");
+            dt.Rows[0]["Text"] = "changed";
+            conn.BeginTransaction();
+            conn.Update(dt.Rows[0], dt.Rows[0]);
+            conn.RollbackTransaction();
+            var reloaded = conn.LoadData("T");
+            conn.Disconnect();
+
+            foreach (var rows in new[] { reloaded, Load(path) }) {
+                Assert.Equal(new object[] { 1, 2 }, rows.Rows.Cast<DataRow>().Select(r => r["Id"]));
+                Assert.Equal("ascii", rows.Rows[0]["Text"]);
+            }
+        }
+
+        [Fact]
+        public void Update_WithoutPrimaryIndex_Throws()
+        {
+            var conn = new Connection(WriteTable(primaryKey: false));
+            var dt = conn.LoadData("T");
+            Assert.Throws<MissingPrimaryKeyException>(() => conn.Update(dt.Rows[0], dt.Rows[0]));
+            conn.Disconnect();
+        }
     }
 }
