@@ -72,15 +72,22 @@ namespace Telreria.Tests
             conn.Disconnect();
         }
 
-        [Fact]
-        public void Update_Commit_WritesTheRowWholeToTheFile()
+        // Changes the Text of the first row and updates it, in a transaction left open.
+        static Connection UpdateInTransaction(string path)
         {
-            var path = WriteTable();
             var conn = new Connection(path);
             var dt = conn.LoadData("T");
             dt.Rows[0]["Text"] = "changed";
             conn.BeginTransaction();
             conn.Update(dt.Rows[0], dt.Rows[0]);
+            return conn;
+        }
+
+        [Fact]
+        public void Update_Commit_WritesTheRowWholeToTheFile()
+        {
+            var path = WriteTable();
+            var conn = UpdateInTransaction(path);
             conn.CommitTransaction();
             conn.Disconnect();
 
@@ -94,11 +101,7 @@ namespace Telreria.Tests
         public void Update_Rollback_LeavesTheRows()
         {
             var path = WriteTable();
-            var conn = new Connection(path);
-            var dt = conn.LoadData("T");
-            dt.Rows[0]["Text"] = "changed";
-            conn.BeginTransaction();
-            conn.Update(dt.Rows[0], dt.Rows[0]);
+            var conn = UpdateInTransaction(path);
             conn.RollbackTransaction();
             var reloaded = conn.LoadData("T");
             conn.Disconnect();
