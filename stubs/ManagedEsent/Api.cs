@@ -74,9 +74,7 @@ namespace Microsoft.Isam.Esent.Interop
 
         public static void JetOpenDatabase(JET_SESID sesid, string database, string connect, out JET_DBID dbid, OpenDatabaseGrbit grbit)
         {
-            JET_DBID attached;
-            if (!sesid.Attached.TryGetValue(database, out attached))
-                throw new EsentErrorException("Database not attached: " + database);
+            var attached = sesid.Attached[database];
             dbid = new JET_DBID { Path = database, Data = attached.Data, ReadOnly = attached.ReadOnly || (grbit & OpenDatabaseGrbit.ReadOnly) != 0 };
         }
 
