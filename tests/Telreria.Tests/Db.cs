@@ -8,12 +8,12 @@ namespace Telreria.Tests
     // Writes and reads database files in the form that stubs/ManagedEsent reads (see README).
     static class Db
     {
-        public static DataColumn Column(this DataTable table, string name, Type type, JET_coltyp coltyp, int cp = 0, int maxLength = 0)
+        public static DataColumn Column(this DataTable table, string name, Type type, JET_coltyp coltyp, int cp = 0)
         {
             var column = table.Columns.Add(name, type);
             column.ExtendedProperties["Coltyp"] = coltyp.ToString();
             column.ExtendedProperties["Cp"] = cp;
-            column.ExtendedProperties["MaxLength"] = maxLength;
+            column.ExtendedProperties["MaxLength"] = 0;
             return column;
         }
 
