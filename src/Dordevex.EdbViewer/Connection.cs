@@ -20,6 +20,7 @@ namespace Telreria {
         JET_SESID sesId = JET_SESID.Nil;
         JET_DBID dbId = JET_DBID.Nil;
         JET_TABLEID tableId = JET_TABLEID.Nil;
+        string tableName;
 
         string StoredTempPath;
         string StoredLogFilePath;
@@ -114,6 +115,7 @@ namespace Telreria {
             if (this.tableId == JET_TABLEID.Nil)
                 return;
             Api.JetCloseTable(this.sesId, this.tableId);
+            this.tableId = JET_TABLEID.Nil;
         }
 
         /// <summary>
@@ -167,7 +169,7 @@ namespace Telreria {
                     Api.SetColumn(this.sesId, this.tableId, ci.Columnid, (byte[])null);
                     continue;
                 }
-                var d = Convert.ChangeType(dr[ci.Name, DataRowVersion.Original], this.convType[ci.Coltyp]);
+                var d = Convert.ChangeType(dr[ci.Name], this.convType[ci.Coltyp]);
 
                 switch (ci.Coltyp) {
                     case JET_coltyp.Bit:
@@ -239,8 +241,11 @@ namespace Telreria {
         }
 
         public DataTable LoadData(string tableName) {
-            if (this.tableId == JET_TABLEID.Nil)
+            if (this.tableId == JET_TABLEID.Nil || this.tableName != tableName) {
+                this.CloseTable();
                 this.OpenTable(tableName);
+                this.tableName = tableName;
+            }
 
             var columns = new List<ColumnInfo>();
             columns.AddRange(Api.GetTableColumns(this.sesId, this.tableId));

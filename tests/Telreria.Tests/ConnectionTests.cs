@@ -72,6 +72,23 @@ namespace Telreria.Tests
             conn.Disconnect();
         }
 
+        [Fact]
+        public void LoadData_SecondTableOnTheSameConnection_GivesItsRows()
+        {
+            var t = new DataTable("T");
+            t.Column("Id", typeof(int), JET_coltyp.Long);
+            t.Rows.Add(1);
+            var u = new DataTable("U");
+            u.Column("Name", typeof(string), JET_coltyp.Text);
+            u.Rows.Add("u");
+            var conn = new Connection(Db.Write(t, u));
+            conn.LoadData("T");
+
+            Assert.Equal("u", conn.LoadData("U").Rows.Cast<DataRow>().Single()["Name"]);
+            Assert.Equal(1, conn.LoadData("T").Rows.Cast<DataRow>().Single()["Id"]);
+            conn.Disconnect();
+        }
+
         // Changes the Text of the first row and updates it, in a transaction left open.
         static Connection UpdateInTransaction(string path)
         {
@@ -110,6 +127,25 @@ namespace Telreria.Tests
                 Assert.Equal(new object[] { 1, 2 }, rows.Rows.Cast<DataRow>().Select(r => r["Id"]));
                 Assert.Equal("ascii", rows.Rows[0]["Text"]);
             }
+        }
+
+        [Fact]
+        public void Update_SetsAColumnThatWasNull_AndWritesANewRow()
+        {
+            var path = WriteTable();
+            var conn = new Connection(path);
+            var dt = conn.LoadData("T");
+            dt.Rows[1]["Short"] = (short)9;
+            var added = dt.Rows.Add(3);
+            conn.BeginTransaction();
+            conn.Update(dt.Rows[1], dt.Rows[1]);
+            conn.Update(dt.Rows[0], added);
+            conn.CommitTransaction();
+            conn.Disconnect();
+
+            var rows = Load(path);
+            Assert.Equal(new object[] { 2, 3 }, rows.Rows.Cast<DataRow>().Select(r => r["Id"]).OrderBy(id => id));
+            Assert.Equal((short)9, rows.Select("Id = 2").Single()["Short"]);
         }
 
         [Fact]
