@@ -87,10 +87,10 @@ namespace Telreria
 
                 if (isMailboxN676a)
                 {
-                    if (dr[Constant.guidFieldName1].GetType().IsArray)
+                    if (dt.Columns[Constant.guidFieldName1].DataType.IsArray)
                     {
                         Console.WriteLine("Exchange 2007!");
-                        oldRowGuid = BitConverter.ToString((byte[])dr[Constant.guidFieldName1]);
+                        oldRowGuid = BitConverter.ToString(dr[Constant.guidFieldName1] as byte[] ?? new byte[0]);
                         Guid newGuid = Guid.NewGuid();
                         byte[] newRowGuidBytes = newGuid.ToByteArray();
                         newRowGuid = BitConverter.ToString(newRowGuidBytes);

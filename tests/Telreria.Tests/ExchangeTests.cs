@@ -58,11 +58,14 @@ namespace Telreria.Tests
                 : MailboxTable("N676a", typeof(Guid), JET_coltyp.GUID);
             var old = exchange2007 ? (object)Guid.NewGuid().ToByteArray() : Guid.NewGuid();
             table.Rows.Add(1, old, "/o=Org/cn=alice", "Alice");
+            table.Rows.Add(2, null, "/o=Org/cn=nobody", "No GUID");
             var path = Db.Write(table);
 
             var pair = Run(path).Single();
 
-            var stored = Db.Read(path, "Mailbox").Rows[0]["N676a"];
+            var rows = Db.Read(path, "Mailbox");
+            var stored = rows.Select("MailboxNumber = 1").Single()["N676a"];
+            Assert.Equal(DBNull.Value, rows.Select("MailboxNumber = 2").Single()["N676a"]);
             Func<object, string> format = v => exchange2007 ? BitConverter.ToString((byte[])v) : v.ToString();
             Assert.Equal(format(old), pair["oldGuid"]);
             Assert.Equal(format(stored), pair["newGuid"]);
