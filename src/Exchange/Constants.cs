@@ -10,9 +10,5 @@ namespace Telreria
         public static string statusFieldName = "Status";
         public static string displayFieldName1 = "S6778";
         public static string displayFieldName2 = "DisplayName";
-
-        public Constant()
-        {
-        }
     }
 }
