@@ -169,7 +169,6 @@ namespace Telreria {
                     Api.SetColumn(this.sesId, this.tableId, ci.Columnid, (byte[])null);
                     continue;
                 }
-                var d = Convert.ChangeType(dr[ci.Name], this.convType[ci.Coltyp]);
 
                 switch (ci.Coltyp) {
                     case JET_coltyp.Bit:
