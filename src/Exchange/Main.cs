@@ -123,7 +123,7 @@ namespace Telreria
                     }
                     string ownerName = oldRowOwner.Substring(indexOwnername);
                     Console.WriteLine("New owner: {0}", ownerName);
-                    newRow[Constant.ownerLegacyFieldName] = oldRowOwner.Substring(0, oldRowOwner.LastIndexOf("=") + 1) + (Guid.NewGuid()).ToString().Replace("-", string.Empty) + ownerName;
+                    newRow[Constant.ownerLegacyFieldName] = oldRowOwner.Substring(0, oldRowOwner.LastIndexOf("=") + 1) + Guid.NewGuid().ToString().Replace("-", string.Empty) + ownerName;
                 }
 
                 //Update record
